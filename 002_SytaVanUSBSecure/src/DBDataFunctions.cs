@@ -1789,7 +1789,7 @@ namespace SytaVanUSBSecure
 
             SqlCeConnection dbConnection = new SqlCeConnection(connectionString);
 
-            string sQueryStatement = "SELECT userId, username, firstName, surname,userRights,userType,userGuid,active FROM Users WHERE username != 'nonuserfailedlogincount*'";
+            string sQueryStatement = "SELECT userId, username, firstName, surname,userRights,userType,USER_GUID,active FROM Users WHERE username != 'nonuserfailedlogincount*'";
 
             SqlCeCommand query = new SqlCeCommand(sQueryStatement, dbConnection);
 
@@ -1801,7 +1801,7 @@ namespace SytaVanUSBSecure
                 while (reader.Read())
                 {
                     
-                    User user = new User(reader.GetInt32(0), reader.GetString(1), reader.GetString(2), reader.GetString(3), "", reader.GetInt32(4), reader.GetInt32(5),reader.GetGuid(6),
+                    User user = new User(reader.GetInt32(0), reader.GetString(1), reader.GetString(2), reader.GetString(3), "", reader.GetInt32(4), reader.GetInt16(5),reader.GetGuid(6),
                         reader.GetBoolean(7), false, false, false,false);
                     users.Add(user);
                 }
@@ -3124,11 +3124,11 @@ namespace SytaVanUSBSecure
                         else
                         {
                             operationsuccessful = true;
-                            if (atleastOneSoftwareValues)
+                            if (copyuSerSuccess)
                             {
                                 AddSoftwareAudit(globalClass.LoggedInUser.UserId, Actions.UsersExported, usersExportText + "\nExported File:" + databasefullfilepath);
                             }
-                            if (copyuSerSuccess)
+                            if (atleastOneSoftwareValues)
                             {
                                 AddSoftwareAudit(globalClass.LoggedInUser.UserId, Actions.SettingsExported, softwareExportText + "\nExported File:" + databasefullfilepath);
                             }

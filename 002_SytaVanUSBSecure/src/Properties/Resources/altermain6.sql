@@ -1,0 +1,2 @@
+UPDATE DatabaseVersion SET databaseVersionNumber = 6 WHERE databaseVersionId = 1
+GO

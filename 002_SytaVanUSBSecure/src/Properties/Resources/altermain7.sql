@@ -1,0 +1,2 @@
+UPDATE DatabaseVersion SET databaseVersionNumber = 7 WHERE databaseVersionId = 1
+GO

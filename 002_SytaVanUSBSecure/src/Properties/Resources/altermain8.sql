@@ -1,0 +1,2 @@
+UPDATE DatabaseVersion SET databaseVersionNumber = 8 WHERE databaseVersionId = 1
+GO

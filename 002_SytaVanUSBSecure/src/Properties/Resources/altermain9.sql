@@ -1,0 +1,2 @@
+ALTER TABLE SoftwareAudit ADD loggerType int NULL
+GO

@@ -1,0 +1,13 @@
+namespace SytaVanUSBSecure
+{
+    /// <summary>
+    /// The software settings window; the screens only read its assembly, to find the program's
+    /// string resources.
+    /// </summary>
+    public class SoftwareSettings : ObservedForm
+    {
+        public SoftwareSettings(MainForm mainWindow) : base(mainWindow)
+        {
+        }
+    }
+}
