@@ -8,7 +8,7 @@ using Mono.Data.Sqlite;
 namespace System.Data.SqlServerCe
 {
     [Flags]
-    public enum ResultSetOptions { None = 0, Updatable = 1, Scrollable = 2, Sensitive = 4, Insensitive = 8 }
+    public enum ResultSetOptions { None = 0, Updatable = 1, Scrollable = 2 }
 
     public sealed class SqlCeParameter
     {
@@ -75,7 +75,7 @@ namespace System.Data.SqlServerCe
 
         public string CommandText { get; set; }
         public CommandType CommandType { get; set; }
-        public SqlCeConnection Connection { get; set; }
+        internal SqlCeConnection Connection { get; set; }
         public SqlCeParameterCollection Parameters { get { return parameters; } }
 
         public int ExecuteNonQuery()
@@ -129,7 +129,7 @@ namespace System.Data.SqlServerCe
         }
     }
 
-    public class SqlCeDataReader : IDisposable
+    public sealed class SqlCeDataReader : IDisposable
     {
         private readonly SqliteCommand command;
         private readonly SqliteDataReader inner;
@@ -144,7 +144,7 @@ namespace System.Data.SqlServerCe
                 types[i] = SqlCeValues.TypeOf(inner.GetDataTypeName(i));
         }
 
-        public int FieldCount { get { return types.Length; } }
+        internal int FieldCount { get { return types.Length; } }
 
         public bool Read() { return inner.Read(); }
 
@@ -156,12 +156,12 @@ namespace System.Data.SqlServerCe
 
         public void Dispose() { Close(); }
 
-        public string GetName(int ordinal) { return inner.GetName(ordinal); }
+        internal string GetName(int ordinal) { return inner.GetName(ordinal); }
 
         /// <summary>The column's type as declared, or object for an expression.</summary>
-        public Type GetFieldType(int ordinal) { return types[ordinal] ?? typeof(object); }
+        internal Type GetFieldType(int ordinal) { return types[ordinal] ?? typeof(object); }
 
-        public int GetOrdinal(string name)
+        internal int GetOrdinal(string name)
         {
             for (int i = 0; i < types.Length; i++)
                 if (string.Equals(inner.GetName(i), name, StringComparison.OrdinalIgnoreCase))
@@ -175,7 +175,6 @@ namespace System.Data.SqlServerCe
         }
 
         public object this[string name] { get { return GetValue(GetOrdinal(name)); } }
-        public object this[int ordinal] { get { return GetValue(ordinal); } }
 
         public bool IsDBNull(int ordinal) { return GetValue(ordinal) is DBNull; }
         public string GetString(int ordinal) { return (string)GetValue(ordinal); }
@@ -184,7 +183,6 @@ namespace System.Data.SqlServerCe
         public Guid GetGuid(int ordinal) { return (Guid)GetValue(ordinal); }
         public bool GetBoolean(int ordinal) { return (bool)GetValue(ordinal); }
         public DateTime GetDateTime(int ordinal) { return (DateTime)GetValue(ordinal); }
-        public double GetDouble(int ordinal) { return (double)GetValue(ordinal); }
 
         public SqlDouble GetSqlDouble(int ordinal)
         {
