@@ -272,20 +272,16 @@ namespace System.Data.SqlServerCe
         public void Insert(SqlCeUpdatableRecord record)
         {
             List<string> names = new List<string>();
-            using (SqliteCommand insert = new SqliteCommand("", connection.Inner))
+            SqlCeCommand insert = new SqlCeCommand("", connection);
+            for (int i = 0; i < columns.Count; i++)
             {
-                for (int i = 0; i < columns.Count; i++)
-                {
-                    if (record.Values[i] == null) continue;
-                    names.Add(columns[i]);
-                    insert.Parameters.Add(new SqliteParameter("@p" + i, SqlCeValues.ToDb(record.Values[i])));
-                }
-                insert.CommandText = "INSERT INTO [" + table + "] ([" + string.Join("], [", names) + "]) VALUES (" +
-                    string.Join(", ", insert.Parameters.Cast<SqliteParameter>().Select(p => p.ParameterName)) + ")";
-                if (connection.ActiveTransaction != null)
-                    insert.Transaction = connection.ActiveTransaction.Inner;
-                insert.ExecuteNonQuery();
+                if (record.Values[i] == null) continue;
+                names.Add(columns[i]);
+                insert.Parameters.AddWithValue("@p" + i, record.Values[i]);
             }
+            insert.CommandText = "INSERT INTO [" + table + "] ([" + string.Join("], [", names) + "]) VALUES (@p" +
+                string.Join(", @p", Enumerable.Range(0, columns.Count).Where(i => record.Values[i] != null)) + ")";
+            insert.ExecuteNonQuery();
         }
 
         public void Dispose() { }
