@@ -612,7 +612,7 @@ namespace SytaVanUSBSecure
                 string sendTo = "";
                 foreach (string sAdminEmail in GetAdminEmails())
                 {
-                    sendTo = "Email:" + sAdminEmail + "\n";
+                    sendTo += "Email:" + sAdminEmail + "\n";
                 }
                 if (!skipemail)
                 {
@@ -659,7 +659,7 @@ namespace SytaVanUSBSecure
                 string sendTo = "";
                 foreach (string sAdminEmail in GetAdminEmails())
                 {
-                    sendTo = "Email:" + sAdminEmail + "\n";
+                    sendTo += "Email:" + sAdminEmail + "\n";
                 }
                 AddSoftwareAudit(globalClass.LoggedInUser.UserId, Actions.SoftwareSettingsChanged, sendTo + "SMTP:" + mailservername + "\nSMTP number:" + mailserverport + "\nUsername:" + mailserverusername + "\nFrom address:" + fromemail);
 
@@ -3124,7 +3124,7 @@ namespace SytaVanUSBSecure
                         else
                         {
                             operationsuccessful = true;
-                            if (copyuSerSuccess)
+                            if (atleastOneUser)
                             {
                                 AddSoftwareAudit(globalClass.LoggedInUser.UserId, Actions.UsersExported, usersExportText + "\nExported File:" + databasefullfilepath);
                             }

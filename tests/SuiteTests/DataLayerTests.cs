@@ -367,12 +367,14 @@ public class DataLayerTests
     public void ExportedEmailSettingsCarryTheAdministratorsAddresses()
     {
         DBDataFunctions db = TestDatabase.WithAdmin();
-        db.SaveEmailSettings("smtp.example.com", 587, "mailer", "pw", "alerts@example.com", true);
         db.SaveAdminEmails(new List<string> { "one@example.com", "two@example.com" });
+        db.SaveEmailSettings("smtp.example.com", 587, "mailer", "pw", "alerts@example.com", true);
+        Assert.StartsWith("Email:one@example.com\nEmail:two@example.com\nSMTP:", (string)TestDatabase.Scalar("SELECT comments FROM SoftwareAudit WHERE actionId = 9"));
         string export = Path.Combine(Path.GetTempPath(), "settings-" + Guid.NewGuid() + ".els");
         string reason = "";
 
         Assert.True(db.CreateUsersExportDatabase(export, new Dictionary<string, User>(), false, false, false, true, false, true, ref reason), reason);
+        Assert.Equal(0, TestDatabase.Count("SoftwareAudit", "actionId = 20"));
         db = TestDatabase.WithAdmin();
         var model = db.UsersAndSettingsFromDbFile(export);
         Assert.Equal(new[] { "one@example.com", "two@example.com" }, model.ImportedEmailSettings.SMPTPTo);
