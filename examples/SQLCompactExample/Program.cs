@@ -25,7 +25,7 @@ static class Program
 
         string mainDatabase = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "Data", "MainDatabase.els");
         string userGuid;
-        using (SqlCeConnection connection = new SqlCeConnection("Data Source=" + mainDatabase))
+        using (SqlCeConnection connection = new SqlCeConnection("Data Source=" + mainDatabase + ";Password=MAIN_DB_PASSWORD"))
         {
             connection.Open();
             SqlCeCommand command = new SqlCeCommand("SELECT USER_GUID FROM Users WHERE username = @username", connection);

@@ -1,7 +1,9 @@
 // Stand-in for SQL Server Compact 4.0 (System.Data.SqlServerCe), which is Windows-only native
 // code that no package registry serves. It keeps the members the suite calls and hands storage
-// and SQL to SQLite through Mono.Data.Sqlite. Password and 'Encrypt Database' are accepted and
-// ignored: the files are plain SQLite files.
+// and SQL to SQLite through Mono.Data.Sqlite. The files are plain SQLite files ('Encrypt
+// Database' is ignored); a file remembers a hash of the password it was created with in SQLite's
+// user_version, and opening it with another password fails, as SQL Server Compact does.
+using System.Data.Common;
 using System.IO;
 using Mono.Data.Sqlite;
 
@@ -10,6 +12,7 @@ namespace System.Data.SqlServerCe
     public sealed class SqlCeConnection : IDisposable
     {
         private readonly string database;
+        private readonly string password;
         internal SqliteConnection Inner;
         internal SqlCeTransaction ActiveTransaction;
 
@@ -22,6 +25,7 @@ namespace System.Data.SqlServerCe
         public SqlCeConnection(string connectionString)
         {
             database = DataSourceOf(connectionString);
+            password = ValueOf(connectionString, "Password");
         }
 
         /// <summary>The full path of the data file named by the connection string.</summary>
@@ -43,6 +47,14 @@ namespace System.Data.SqlServerCe
             Inner.Open();
             using (SqliteCommand busy = new SqliteCommand("PRAGMA busy_timeout = 30000", Inner))
                 busy.ExecuteNonQuery();
+            using (SqliteCommand version = new SqliteCommand("PRAGMA user_version", Inner))
+            {
+                if (Convert.ToInt32(version.ExecuteScalar()) != PasswordHash(password))
+                {
+                    Close();
+                    throw new SqlCeException("The specified password does not match the database password. [ Data Source = " + database + " ]");
+                }
+            }
         }
 
         public void Close()
@@ -75,13 +87,7 @@ namespace System.Data.SqlServerCe
         /// </summary>
         internal static string DataSourceOf(string connectionString)
         {
-            string source = "";
-            foreach (string part in connectionString.Split(';'))
-            {
-                int eq = part.IndexOf('=');
-                if (eq > 0 && part.Substring(0, eq).Trim().Equals("Data Source", StringComparison.OrdinalIgnoreCase))
-                    source = part.Substring(eq + 1).Trim();
-            }
+            string source = ValueOf(connectionString, "Data Source");
             const string marker = "|DataDirectory|";
             if (source.StartsWith(marker, StringComparison.OrdinalIgnoreCase))
             {
@@ -98,6 +104,34 @@ namespace System.Data.SqlServerCe
             if (Path.DirectorySeparatorChar != '\\')
                 source = source.Replace('\\', Path.DirectorySeparatorChar);
             return Path.GetFullPath(source);
+        }
+
+        internal static string ValueOf(string connectionString, string key)
+        {
+            string value = "";
+            foreach (string part in connectionString.Split(';'))
+            {
+                int eq = part.IndexOf('=');
+                if (eq > 0 && part.Substring(0, eq).Trim().Equals(key, StringComparison.OrdinalIgnoreCase))
+                    value = part.Substring(eq + 1).Trim();
+            }
+            return value;
+        }
+
+        /// <summary>What user_version holds for a password: 0 for none, else an FNV-1a hash.</summary>
+        internal static int PasswordHash(string password)
+        {
+            uint hash = 2166136261;
+            foreach (char c in password)
+                hash = (hash ^ c) * 16777619;
+            return password.Length == 0 ? 0 : (int)hash;
+        }
+    }
+
+    public sealed class SqlCeException : DbException
+    {
+        internal SqlCeException(string message) : base(message)
+        {
         }
     }
 
@@ -128,18 +162,25 @@ namespace System.Data.SqlServerCe
     public sealed class SqlCeEngine
     {
         private readonly string database;
+        private readonly string password;
 
         public SqlCeEngine(string connectionString)
         {
             database = SqlCeConnection.DataSourceOf(connectionString);
+            password = SqlCeConnection.ValueOf(connectionString, "Password");
         }
 
-        /// <summary>Makes a new, empty database file (an empty file is an empty SQLite database).</summary>
+        /// <summary>Makes a new, empty database file that remembers its password.</summary>
         public void CreateDatabase()
         {
             if (File.Exists(database))
                 throw new InvalidOperationException("The database file already exists. [ Data Source = " + database + " ]");
-            File.Create(database).Dispose();
+            using (SqliteConnection connection = new SqliteConnection("Data Source=" + database + ";Version=3"))
+            {
+                connection.Open();
+                using (SqliteCommand version = new SqliteCommand("PRAGMA user_version = " + SqlCeConnection.PasswordHash(password), connection))
+                    version.ExecuteNonQuery();
+            }
         }
     }
 

@@ -20,7 +20,7 @@ public class DataLayerTests
         Assert.True(File.Exists(TestDatabase.MainDatabase));
         Assert.Equal(9, Convert.ToInt32(TestDatabase.Scalar("SELECT databaseVersionNumber FROM DatabaseVersion WHERE databaseVersionId = 1")));
         foreach (Actions action in Enum.GetValues(typeof(Actions)))
-            Assert.Equal(action.ToString(), TestDatabase.Scalar("SELECT actionName FROM Actions WHERE actionId = " + (int)action));
+            Assert.Equal(action.ToString(), TestDatabase.Scalar("SELECT actionName FROM Actions WHERE actionId = @p0", (int)action));
         Assert.Equal(1, TestDatabase.Count("Users", "username = 'nonuserfailedlogincount*' AND active = 0"));
         Assert.True(db.CheckFirstRun(ref errorcode));
 
@@ -68,11 +68,11 @@ public class DataLayerTests
         User admin = db.UserForId(adminId);
         Assert.True(admin.IsAdministrator(admin));
         Assert.NotEqual(Guid.Empty, admin.UserGUID);
-        Assert.NotEqual("secret1", TestDatabase.Scalar("SELECT password FROM Users WHERE userId = " + adminId));
-        Assert.NotEqual("", TestDatabase.Scalar("SELECT salt FROM Users WHERE userId = " + adminId));
+        Assert.NotEqual("secret1", TestDatabase.Scalar("SELECT password FROM Users WHERE userId = @p0", adminId));
+        Assert.NotEqual("", TestDatabase.Scalar("SELECT salt FROM Users WHERE userId = @p0", adminId));
         Assert.NotEqual(Guid.Empty, globalClass.MainSoftwareSettings.ES_GUID);
         Assert.Equal("smtp.local", TestDatabase.Scalar("SELECT outgoingSMTPServer FROM EmailSettings"));
-        Assert.Equal(1, TestDatabase.Count("SoftwareAudit", "actionId = 2 AND userId = " + adminId));
+        Assert.Equal(1, TestDatabase.Count("SoftwareAudit", "actionId = 2 AND userId = @p0", adminId));
         Assert.Equal(1, TestDatabase.Count("SoftwareAudit", "actionId = 1"));
     }
 
@@ -83,12 +83,12 @@ public class DataLayerTests
         int adminId = globalClass.LoggedInUser.UserId;
 
         Assert.Equal(0, db.Login("admin", "wrong1"));
-        Assert.Equal(1, Convert.ToInt32(TestDatabase.Scalar("SELECT incorrectLoginCount FROM Users WHERE userId = " + adminId)));
-        Assert.Equal(1, TestDatabase.Count("SoftwareAudit", "actionId = 6 AND userId = " + adminId));
+        Assert.Equal(1, Convert.ToInt32(TestDatabase.Scalar("SELECT incorrectLoginCount FROM Users WHERE userId = @p0", adminId)));
+        Assert.Equal(1, TestDatabase.Count("SoftwareAudit", "actionId = 6 AND userId = @p0", adminId));
 
         Assert.Equal(adminId, db.Login("ADMIN", "secret1"));
-        Assert.Equal(0, Convert.ToInt32(TestDatabase.Scalar("SELECT incorrectLoginCount FROM Users WHERE userId = " + adminId)));
-        Assert.Equal(1, TestDatabase.Count("SoftwareAudit", "actionId = 4 AND userId = " + adminId));
+        Assert.Equal(0, Convert.ToInt32(TestDatabase.Scalar("SELECT incorrectLoginCount FROM Users WHERE userId = @p0", adminId)));
+        Assert.Equal(1, TestDatabase.Count("SoftwareAudit", "actionId = 4 AND userId = @p0", adminId));
 
         Assert.Equal(0, db.Login("nobody", "secret1"));
         Assert.Equal(1, TestDatabase.Count("SoftwareAudit", "actionId = 6 AND USER_GUID IS NULL AND userFullName = 'UNKNOWN'"));
@@ -147,9 +147,9 @@ public class DataLayerTests
         Assert.True(db.UpdateUserPassword(userId, "newpass9", Actions.UserPasswordCreated));
         Assert.Equal(userId, db.Login("bob", "newpass9"));
         Assert.Equal(0, db.CheckIfNeedNewPassword("bob"));
-        Assert.Equal(1, TestDatabase.Count("SoftwareAudit", "actionId = 8 AND userId = " + userId));
+        Assert.Equal(1, TestDatabase.Count("SoftwareAudit", "actionId = 8 AND userId = @p0", userId));
 
-        TestDatabase.Execute("UPDATE Users SET passwordLastResetDate = '2020-01-01 00:00:00' WHERE userId = " + userId);
+        TestDatabase.Execute("UPDATE Users SET passwordLastResetDate = @p0 WHERE userId = @p1", new DateTime(2020, 1, 1), userId);
         User expired = db.UserForId(userId);
         Assert.True(expired.PasswordExpired && expired.NeedsPasswordReset);
         Assert.True(db.GetUsersDictionary(false)[expired.UserGUID.ToString()].PasswordExpired);
@@ -170,7 +170,7 @@ public class DataLayerTests
         Assert.True(db.CheckUsernameAvailable(bobId, "bob"));
         Assert.False(db.CheckFirstNameSurnameComboAvailable(0, "bob", "builder"));
         Assert.True(db.CheckFirstNameSurnameComboAvailable(0, "Bob", "Other"));
-        Assert.Contains("Add/edit comments:Yes", (string)TestDatabase.Scalar("SELECT comments FROM SoftwareAudit WHERE actionId = 2 AND userId = " + adminId + " ORDER BY softwareAuditId DESC"));
+        Assert.Contains("Add/edit comments:Yes", (string)TestDatabase.Scalar("SELECT comments FROM SoftwareAudit WHERE actionId = 2 AND userId = @p0 ORDER BY softwareAuditId DESC", adminId));
 
         User bob = db.UserForUsername("bob");
         Assert.Equal(bobId, bob.UserId);
@@ -251,7 +251,7 @@ public class DataLayerTests
 
         Assert.True(db.AddSoftwareAudit(admin.UserId, Actions.DataIsExported, "plain"));
         Assert.True(db.AddSoftwareAudit(admin.UserId, Actions.DataIsExported, "guids", pc, es));
-        Assert.Equal(1, TestDatabase.Count("SoftwareAudit", "comments = 'guids' AND PC_GUID = '" + pc + "'"));
+        Assert.Equal(1, TestDatabase.Count("SoftwareAudit", "comments = 'guids' AND PC_GUID = @p0", pc));
         Assert.True(db.AddSoftwareAudit(admin.UserId, Actions.LoggerIsInitialised, "start", admin.UserGUID, DateTime.Now, "Acme", admin.FullName, pc, es, sd, "1234", 7L, 30));
 
         Assert.Equal(1, TestDatabase.Count("SoftwareAudit", "serial = '000001234' AND loggerType = 30 AND action = 'LoggerIsInitialised'"));
@@ -271,12 +271,12 @@ public class DataLayerTests
         db.AddSoftwareAudit(admin.UserId, Actions.DataIsDownloaded, "download", admin.UserGUID, DateTime.Now, "Acme", admin.FullName, Guid.Empty, Guid.Empty, sd, "42", 3L, 30);
 
         Assert.True(db.CreateSessionDatabase(session, sd, 3, "session1.els", TestDatabase.DataFolder, "", "42", null));
-        Assert.Equal(1, TestDatabase.Count("Sessions", "SD_GUID = '" + sd + "' AND sessionDatabaseFileName = 'session1.els'"));
-        Assert.Equal(1, TestDatabase.Count("SessionAudit", "actionId = 14", session));
-        Assert.Equal(1, TestDatabase.Count("SessionAudit", "actionId = 12 AND serial = '000000042'", session));
-        Assert.Equal(1, TestDatabase.Count("SessionAudit", "actionId = 13", session));
-        Assert.Equal(1, TestDatabase.Count("SoftwareAudit", "actionId = 12 AND SD_GUID = '" + sd + "'"));
-        Assert.Equal(1, TestDatabase.Count("SoftwareAudit", "actionId = 13 AND SD_GUID = '" + sd + "'"));
+        Assert.Equal(1, TestDatabase.Count("Sessions", "SD_GUID = @p0 AND sessionDatabaseFileName = 'session1.els'", sd));
+        Assert.Equal(1, TestDatabase.Session(session).Count("SessionAudit", "actionId = 14"));
+        Assert.Equal(1, TestDatabase.Session(session).Count("SessionAudit", "actionId = 12 AND serial = '000000042'"));
+        Assert.Equal(1, TestDatabase.Session(session).Count("SessionAudit", "actionId = 13"));
+        Assert.Equal(1, TestDatabase.Count("SoftwareAudit", "actionId = 12 AND SD_GUID = @p0", sd));
+        Assert.Equal(1, TestDatabase.Count("SoftwareAudit", "actionId = 13 AND SD_GUID = @p0", sd));
 
         Assert.True(db.AddSessionHeaderData(session, sd, 3, "session1.els", "Fridge", "Temperature (°C)", "8", "2", null, null, null, null, "Batch", null, null, null, null, "42", 30));
         Assert.True(db.IsThisTheSameDownloadFileForSession(3, sd, "000000042", session));
@@ -294,8 +294,8 @@ public class DataLayerTests
             readings.Rows.Add(row);
         }
         Assert.True(db.InsertSessionDateSqlCeUpdatableRecord(session, readings));
-        Assert.Equal(3, TestDatabase.Count("SessionDownloadData", "loggerSerialNumber = '000000042'", session));
-        Assert.Equal(8.0, Convert.ToDouble(TestDatabase.Scalar("SELECT ch1Reading FROM SessionDownloadData WHERE downloadRowId = 3", session)));
+        Assert.Equal(3, TestDatabase.Session(session).Count("SessionDownloadData", "loggerSerialNumber = '000000042'"));
+        Assert.Equal(8.0, Convert.ToDouble(TestDatabase.Session(session).Scalar("SELECT ch1Reading FROM SessionDownloadData WHERE downloadRowId = 3")));
 
         Assert.True(db.AddSessionAudit(admin.UserId, Actions.CommentsAreAddedOrEdited, "note", sd, "42", 3, session, DateTime.Now, admin.UserGUID, "Acme", admin.FullName, Guid.Empty, Guid.Empty));
         Assert.True(db.AddSoftwareAndSessionToSoftwareAudit(admin.UserId, Actions.DataIsExported, "both", sd, "42", 3, session, DateTime.Now, admin.UserGUID, "Acme", admin.FullName, Guid.Empty, Guid.Empty, 30));
@@ -315,8 +315,8 @@ public class DataLayerTests
         db.CreateSessionDatabase(first, sd, 3, "first.els", TestDatabase.DataFolder, "", "42", null);
 
         Assert.True(db.CreateSessionDatabase(second, sd, 3, "second.els", TestDatabase.DataFolder, "", "42", db.GetPreviousSessionAuditFromFile(first, true), false));
-        Assert.Equal(0, TestDatabase.Count("SessionAudit", "actionId = 14", second));
-        Assert.Equal(1, TestDatabase.Count("Sessions", "SD_GUID = '" + sd + "' AND sessionDatabaseFileName = 'second.els'"));
+        Assert.Equal(0, TestDatabase.Session(second).Count("SessionAudit", "actionId = 14"));
+        Assert.Equal(1, TestDatabase.Count("Sessions", "SD_GUID = @p0 AND sessionDatabaseFileName = 'second.els'", sd));
     }
 
     [Fact]
@@ -339,7 +339,7 @@ public class DataLayerTests
         File.Delete(export + ".users");
 
         Assert.True(db.CreateUsersExportDatabase(export, users, true, true, false, false, true, true, ref reason), reason);
-        Assert.Equal(3, TestDatabase.Count("UserExportData", "1 = 1", export));
+        Assert.Equal(3, TestDatabase.UsersExport(export).Count("UserExportData", "1 = 1"));
         Assert.Contains("Company Name:Acme", (string)TestDatabase.Scalar("SELECT comments FROM SoftwareAudit WHERE actionId = 21"));
 
         // A new installation whose administrator has the same name as one exported.

@@ -52,13 +52,13 @@ public class SQLcommandsTests
     [Fact]
     public void CreateFileReadsAnOlderHeaderWithoutLoggerTypeOrCustomFields()
     {
-        TestDatabase.Execute("ALTER TABLE SessionHeaderData DROP COLUMN loggerType", session);
-        TestDatabase.Execute("UPDATE SessionHeaderData SET ch1TypeText = 'Temperature (°C)'", session);
+        TestDatabase.Session(session).Execute("ALTER TABLE SessionHeaderData DROP COLUMN loggerType");
+        TestDatabase.Session(session).Execute("UPDATE SessionHeaderData SET ch1TypeText = 'Temperature (°C)'");
         string text = SQLcommands.createFile(session);
         Assert.Equal("1,2026-01-02 03:04:05,1234.6,80.0,20.0,,000000042,B1", File.ReadAllLines(text)[1]);
 
         for (int i = 1; i <= 5; i++)
-            TestDatabase.Execute("ALTER TABLE SessionHeaderData DROP COLUMN customField" + i + "Text", session);
+            TestDatabase.Session(session).Execute("ALTER TABLE SessionHeaderData DROP COLUMN customField" + i + "Text");
         text = SQLcommands.createFile(session);
         Assert.Equal("Fridge,Time,Temperature (°C),80,20,Comments,Serial Number", File.ReadAllLines(text)[0]);
         SQLcommands.killTempFile(text);
@@ -75,15 +75,15 @@ public class SQLcommandsTests
         string guid = admin.UserGUID.ToString();
 
         Assert.True(SQLcommands.saveComment(session, row, guid, "42"));
-        Assert.Equal("Door left open", TestDatabase.Scalar("SELECT comments FROM SessionDownloadData WHERE downloadRowId = 1", session));
-        Assert.Equal("1: Door left open", TestDatabase.Scalar("SELECT comments FROM SessionAudit WHERE actionId = 15", session));
-        Assert.Equal(1, TestDatabase.Count("SoftwareAudit", "actionId = 15 AND userId = " + admin.UserId + " AND userFullName = 'Ada Admin'"));
+        Assert.Equal("Door left open", TestDatabase.Session(session).Scalar("SELECT comments FROM SessionDownloadData WHERE downloadRowId = 1"));
+        Assert.Equal("1: Door left open", TestDatabase.Session(session).Scalar("SELECT comments FROM SessionAudit WHERE actionId = 15"));
+        Assert.Equal(1, TestDatabase.Count("SoftwareAudit", "actionId = 15 AND userId = @p0 AND userFullName = 'Ada Admin'", admin.UserId));
 
         row["comments"] = "";
         SQLcommands.saveComment(session, row, guid, "42");
         SQLcommands.saveComment(session, row, guid, "42");
-        Assert.Equal(1, TestDatabase.Count("SessionAudit", "actionId = 15 AND comments = '1: Comment Removed'", session));
-        Assert.Equal(2, TestDatabase.Count("SessionAudit", "actionId = 15", session));
+        Assert.Equal(1, TestDatabase.Session(session).Count("SessionAudit", "actionId = 15 AND comments = '1: Comment Removed'"));
+        Assert.Equal(2, TestDatabase.Session(session).Count("SessionAudit", "actionId = 15"));
     }
 
     [Fact]
@@ -97,7 +97,7 @@ public class SQLcommandsTests
         DataRow signatures = SQLcommands.getSignatures(session, true).Rows[0];
         Assert.Equal("Ada Admin", signatures["approvedbyname"]);
         Assert.Equal("Acme", signatures["approvedbycompany"]);
-        Assert.Equal(1, TestDatabase.Count("SessionAudit", "actionId = 16 AND comments LIKE 'Data Approved%Checked'", session));
+        Assert.Equal(1, TestDatabase.Session(session).Count("SessionAudit", "actionId = 16 AND comments LIKE 'Data Approved%Checked'"));
 
         System.Threading.Thread.Sleep(20);
         Assert.True(SQLcommands.unApproveData(guid, admin.UserId, admin.FullName, "42", session));
@@ -110,7 +110,7 @@ public class SQLcommandsTests
     [Fact]
     public void AnOlderSessionFileGetsTheApprovedColumn()
     {
-        TestDatabase.Execute("ALTER TABLE SessionHeaderData DROP COLUMN approved", session);
+        TestDatabase.Session(session).Execute("ALTER TABLE SessionHeaderData DROP COLUMN approved");
         Assert.False(SQLcommands.approved(session));
         Assert.True(SQLcommands.approveData(admin.UserGUID.ToString(), admin.UserId, admin.FullName, "42", session));
         Assert.True(SQLcommands.approved(session));
@@ -142,7 +142,7 @@ public class SQLcommandsTests
         Assert.Equal(5, SQLcommands.getSessionNo(session));
         Assert.Equal(29, SQLcommands.getLoggerType(session));
         Assert.Equal(-1, SQLcommands.getLoggerType(Path.Combine(TestDatabase.DataFolder, "missing.els")));
-        Assert.Equal(TestDatabase.Scalar("SELECT SD_GUID FROM SessionHeaderData", session).ToString(), SQLcommands.GetSDGUID(session));
+        Assert.Equal(TestDatabase.Session(session).Scalar("SELECT SD_GUID FROM SessionHeaderData").ToString(), SQLcommands.GetSDGUID(session));
         Assert.Equal(loggerFunctions.GetPCGUID(), SQLcommands.GetPCGUID());
 
         Assert.Equal(0, SQLcommands.SMTPsettings().Rows.Count);
@@ -156,7 +156,7 @@ public class SQLcommandsTests
     {
         Assert.True(SQLcommands.addToAudit(session, admin.UserGUID.ToString(), "42", 17, "DataIsExported", "to pdf", true));
         Assert.Equal(1, TestDatabase.Count("SoftwareAudit", "actionId = 17 AND sessionNo = 5 AND loggerType = 29 AND companyName = 'Acme'"));
-        Assert.Equal(1, TestDatabase.Count("SessionAudit", "actionId = 17 AND comments = 'to pdf'", session));
+        Assert.Equal(1, TestDatabase.Session(session).Count("SessionAudit", "actionId = 17 AND comments = 'to pdf'"));
 
         Assert.True(SQLcommands.addToAudit("", admin.UserGUID.ToString(), "", 17, "DataIsExported", "no session"));
         Assert.Equal(1, TestDatabase.Count("SoftwareAudit", "comments = 'no session' AND serial IS NULL AND SD_GUID IS NULL"));

@@ -41,27 +41,57 @@ internal static class TestDatabase
         return db;
     }
 
-    public static object Scalar(string sql, string database = null)
+    /// <summary>The main database, a session file or a users export file, each with its own password.</summary>
+    public static TestFile Main { get { return new TestFile(MainDatabase, "MAIN_DB_PASSWORD"); } }
+    public static TestFile Session(string file) { return new TestFile(file, "SESSION_DB_PASSWORD"); }
+    public static TestFile UsersExport(string file) { return new TestFile(file, "USER_EXPORT_DB_PASSWORD"); }
+
+    public static object Scalar(string sql, params object[] values) { return Main.Scalar(sql, values); }
+    public static void Execute(string sql, params object[] values) { Main.Execute(sql, values); }
+    public static int Count(string table, string where, params object[] values) { return Main.Count(table, where, values); }
+}
+
+/// <summary>
+/// A data file read and changed with SQL whose values are the parameters @p0, @p1, ...
+/// </summary>
+internal sealed class TestFile
+{
+    private readonly string connectionString;
+
+    public TestFile(string file, string password)
     {
-        using (SqlCeConnection connection = new SqlCeConnection("Data Source=" + (database ?? MainDatabase)))
+        connectionString = "Data Source=" + file + ";Password=" + password;
+    }
+
+    public object Scalar(string sql, params object[] values)
+    {
+        using (SqlCeConnection connection = new SqlCeConnection(connectionString))
         {
             connection.Open();
-            return new SqlCeCommand(sql, connection).ExecuteScalar();
+            return Command(sql, connection, values).ExecuteScalar();
         }
     }
 
-    public static void Execute(string sql, string database = null)
+    public void Execute(string sql, params object[] values)
     {
-        using (SqlCeConnection connection = new SqlCeConnection("Data Source=" + (database ?? MainDatabase)))
+        using (SqlCeConnection connection = new SqlCeConnection(connectionString))
         {
             connection.Open();
-            new SqlCeCommand(sql, connection).ExecuteNonQuery();
+            Command(sql, connection, values).ExecuteNonQuery();
         }
     }
 
-    public static int Count(string table, string where, string database = null)
+    public int Count(string table, string where, params object[] values)
     {
-        return Convert.ToInt32(Scalar("SELECT count(*) FROM " + table + " WHERE " + where, database));
+        return Convert.ToInt32(Scalar("SELECT count(*) FROM " + table + " WHERE " + where, values));
+    }
+
+    private static SqlCeCommand Command(string sql, SqlCeConnection connection, object[] values)
+    {
+        SqlCeCommand command = new SqlCeCommand(sql, connection);
+        for (int i = 0; i < values.Length; i++)
+            command.Parameters.AddWithValue("@p" + i, values[i]);
+        return command;
     }
 }
 
