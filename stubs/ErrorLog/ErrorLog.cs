@@ -1,3 +1,6 @@
+// Stand-in for the outside error-log library that ViewModelBase uses, which can't be had here.
+// ViewModelBase only creates one and calls none of its members. It is compiled into
+// LogViewerModels.
 namespace Lansano.Library.Component.ErrorLog
 {
     /// <summary>
@@ -9,8 +12,5 @@ namespace Lansano.Library.Component.ErrorLog
 
     public class ErrorLog : IErrorLog
     {
-        public ErrorLog()
-        {
-        }
     }
 }
