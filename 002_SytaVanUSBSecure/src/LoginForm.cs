@@ -78,11 +78,6 @@ namespace SytaVanUSBSecure
 
             if (firstRun)
             {
-                if (username == "" || firstNameTextBox.Text.Trim() == "" || surnameTextBox.Text.Trim() == "")
-                {
-                    messageLabel.Text = "Enter the first name, surname and username.";
-                    return;
-                }
                 if (!db.ValidPassword(password))
                 {
                     messageLabel.Text = "The password needs at least one letter and one number.";

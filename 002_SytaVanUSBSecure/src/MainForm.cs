@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.IO;
 using System.Windows.Forms;
 using SytaVanUSBSecure.Models;
 
@@ -19,13 +18,10 @@ namespace SytaVanUSBSecure
         {
             this.Text = "SytaVan 21CFR";
             this.ClientSize = new Size(640, 400);
-            this.BackColor = Color.FromArgb(43, 43, 43);
-            this.ForeColor = Color.White;
 
             MenuStrip menu = new MenuStrip();
             ToolStripMenuItem file = new ToolStripMenuItem("&File");
             file.DropDownItems.Add(new ToolStripMenuItem("&Import users and settings...", null, importUsersMenuItem_Click));
-            file.DropDownItems.Add(new ToolStripMenuItem("E&xit", null, delegate { Close(); }));
             menu.Items.Add(file);
             this.MainMenuStrip = menu;
 
@@ -63,11 +59,6 @@ namespace SytaVanUSBSecure
         /// </summary>
         public void showImportUsers(string exportFilePath)
         {
-            if (!File.Exists(exportFilePath))
-            {
-                MessageBox.Show(this, "The file " + exportFilePath + " does not exist.", "Import Users");
-                return;
-            }
             ImportUsersAndSettingsModel model = new DBDataFunctions().UsersAndSettingsFromDbFile(exportFilePath);
             hideImportUsers();
             importUsersWindow = new ImportUsersOuter(this, model);

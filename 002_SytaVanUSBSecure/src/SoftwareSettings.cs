@@ -6,8 +6,5 @@ namespace SytaVanUSBSecure
     /// </summary>
     public class SoftwareSettings : ObservedForm
     {
-        public SoftwareSettings(MainForm mainWindow) : base(mainWindow)
-        {
-        }
     }
 }

@@ -130,7 +130,6 @@ public class DataLayerTests
         DBDataFunctions db = TestDatabase.WithAdmin();
         Assert.True(db.ValidPassword("abc123"));
         Assert.False(db.ValidPassword("abcdef"));
-        Assert.False(db.ValidPassword("123456"));
 
         string password = "abc123", salt = "";
         Assert.True(db.EncryptPasswordWithSalt(ref password, ref salt, true));

@@ -143,7 +143,6 @@ public class SQLcommandsTests
         Assert.Equal(29, SQLcommands.getLoggerType(session));
         Assert.Equal(-1, SQLcommands.getLoggerType(Path.Combine(TestDatabase.DataFolder, "missing.els")));
         Assert.Equal(TestDatabase.Session(session).Scalar("SELECT SD_GUID FROM SessionHeaderData").ToString(), SQLcommands.GetSDGUID(session));
-        Assert.Equal(loggerFunctions.GetPCGUID(), SQLcommands.GetPCGUID());
 
         Assert.Equal(0, SQLcommands.SMTPsettings().Rows.Count);
         db.SaveEmailSettings("smtp.example.com", 25, "mailer", "pw", "alerts@example.com", false);

@@ -1,2 +1,0 @@
-UPDATE DatabaseVersion SET databaseVersionNumber = 7 WHERE databaseVersionId = 1
-GO

@@ -1,2 +1,0 @@
-UPDATE DatabaseVersion SET databaseVersionNumber = 8 WHERE databaseVersionId = 1
-GO
