@@ -1,7 +1,6 @@
 // Part of the SQL Server Compact stand-in (see SqlCeConnection.cs): commands, parameters,
 // readers, the data adapter and TableDirect result sets, over Mono.Data.Sqlite.
 using System.Collections.Generic;
-using System.Linq;
 using System.Data.SqlTypes;
 using Mono.Data.Sqlite;
 
@@ -271,16 +270,16 @@ namespace System.Data.SqlServerCe
 
         public void Insert(SqlCeUpdatableRecord record)
         {
-            List<string> names = new List<string>();
+            List<string> names = new List<string>(), parameters = new List<string>();
             SqlCeCommand insert = new SqlCeCommand("", connection);
             for (int i = 0; i < columns.Count; i++)
             {
                 if (record.Values[i] == null) continue;
                 names.Add(columns[i]);
+                parameters.Add("@p" + i);
                 insert.Parameters.AddWithValue("@p" + i, record.Values[i]);
             }
-            insert.CommandText = "INSERT INTO [" + table + "] ([" + string.Join("], [", names) + "]) VALUES (@p" +
-                string.Join(", @p", Enumerable.Range(0, columns.Count).Where(i => record.Values[i] != null)) + ")";
+            insert.CommandText = "INSERT INTO [" + table + "] ([" + string.Join("], [", names) + "]) VALUES (" + string.Join(", ", parameters) + ")";
             insert.ExecuteNonQuery();
         }
 
