@@ -8,6 +8,7 @@ namespace CustomControls
   public partial class CalendarOverride : System.Windows.Forms.MonthCalendar
   {
       private System.ComponentModel.IContainer components = null;
+      private System.Windows.Forms.PictureBox arrowPB;
 
       public CalendarOverride()
       {
@@ -25,14 +26,14 @@ namespace CustomControls
     }
 
 	  /// <summary>
-	  /// The base paint is not called here, so only the arrow picture box is added.
+	  /// The base paint is not called here, so only the arrow picture box is added, on the first
+	  /// paint.
 	  /// </summary>
 	  protected override void OnPaint(PaintEventArgs e)
 	  {
-
-			// Every paint creates another PictureBox and adds it to Controls, so the child count
-			// grows by one each time this runs.
-			System.Windows.Forms.PictureBox arrowPB = new System.Windows.Forms.PictureBox();
+			if (arrowPB != null)
+				return;
+			arrowPB = new System.Windows.Forms.PictureBox();
 			arrowPB.Location = new System.Drawing.Point(10, 10);
 			arrowPB.Width = 30;
 			arrowPB.Height = 30;

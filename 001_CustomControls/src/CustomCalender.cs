@@ -217,14 +217,14 @@ namespace CustomControls
             graphics.DrawLine(pen, borderOffset, borderOffset, Width, borderOffset);
             //right 
             pen.Color = rightBorderColour;
-            // The right edge sits at Width + borderOffset - borderSize, so with a nonzero offset
-            // it moves past the control's width and is clipped.
-            graphics.DrawLine(pen, Width + borderOffset- borderSize, borderOffset, Width + borderOffset- borderSize, Height);
+            // The right edge sits at Width - borderOffset - borderSize, so a positive offset moves
+            // it inward, as it does the other edges.
+            graphics.DrawLine(pen, Width - borderOffset- borderSize, borderOffset, Width - borderOffset- borderSize, Height);
             // bottom 
             pen.Color = bottomBorderColour;
             // The bottom edge is pulled up by borderSize so a pen of that width stays inside the
             // control; with borderSize 1 and height 200 it sits at y 199.
-            graphics.DrawLine(pen, borderOffset, Height + borderOffset-borderSize, Width, Height + borderOffset-borderSize);
+            graphics.DrawLine(pen, borderOffset, Height - borderOffset-borderSize, Width, Height - borderOffset-borderSize);
             //left 
             pen.Color = leftBorderColour;
             graphics.DrawLine(pen, borderOffset, borderOffset, borderOffset, Height);
@@ -240,6 +240,9 @@ namespace CustomControls
             // This line is drawn with the pen still set to the left border colour.
             graphics.DrawLine(pen, 1, 1, 45,65);
 
+            pen.Dispose();
+            textbrush.Dispose();
+            color.Dispose();
         }
         #endregion
     }

@@ -39,8 +39,6 @@ namespace CustomControls
         public CustomCheckbox()
         {
             InitializeComponent();
-            this.checkFalseCb1.GotFocus += new EventHandler(this.checkfalse_GotFocus);
-            this.checkFalseCb1.LostFocus += new EventHandler(this.checkfalse_LostFocus);
         }
 
         #region Get Set

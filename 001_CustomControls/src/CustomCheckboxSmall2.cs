@@ -30,10 +30,6 @@ namespace CustomControls
         public CustomCheckboxSmall()
         {
             InitializeComponent();
-            // InitializeComponent already wires these focus handlers, so after this each one runs
-            // twice per focus change and the focus events fire twice.
-            checkFalseCb1.GotFocus += new EventHandler(this.checkfalse_GotFocus);
-            checkFalseCb1.LostFocus += new EventHandler(this.checkfalse_LostFocus);
         }
 
         #endregion

@@ -161,17 +161,20 @@ namespace CustomControls
 
 			// Right border
 			borderpen.Color = rightBorderColour;
-			// A positive offset moves this line outward while top and left move inward. Offset 2
-			// on a 200-wide control puts it at x=201, outside the control, so it is not seen.
-			g.DrawLine(borderpen, this.Width + borderOffset - borderSize, this.borderOffset,this.Width + borderOffset - borderSize,this.Height);
+			// A positive offset moves this line inward, as it does top and left. Offset 2 on a
+			// 200-wide control puts it at x=197.
+			g.DrawLine(borderpen, this.Width - borderOffset - borderSize, this.borderOffset,this.Width - borderOffset - borderSize,this.Height);
 
 			// Bottom Border
 			borderpen.Color = bottomBorderColour;
-			g.DrawLine(borderpen, this.borderOffset ,this.Height + this.borderOffset - borderSize,this.Width,this.Height + borderOffset - borderSize);
+			g.DrawLine(borderpen, this.borderOffset ,this.Height - this.borderOffset - borderSize,this.Width,this.Height - borderOffset - borderSize);
 
 			// Left Border
 			borderpen.Color = leftBorderColour;
 			g.DrawLine(borderpen,borderOffset,this.borderOffset,borderOffset,this.Height);
+
+			borderpen.Dispose();
+			bgrBrush.Dispose();
 
 		}
 		#endregion

@@ -20,10 +20,8 @@ namespace CustomControls
         {
             InitializeComponent();
 
-            this.radioImage.Click += new EventHandler(this.radioImage_Click);
             this.radioButton1.GotFocus += new EventHandler(this.falseRad_GotFocus);
             this.radioButton1.LostFocus += new EventHandler(this.falseRad_LostFocus);
-            this.radioButton1.CheckedChanged += new EventHandler(this.radioButton1_CheckedChanged);
 
         }
 

@@ -96,6 +96,18 @@ public class CustomControlsTests
         Assert.Equal(2, smallChanges);
         small.SetEnabled(false);
         Assert.False(small.CheckFalseCB.Enabled);
+
+        int bigFocus = 0, smallFocus = 0;
+        big.CheckBoxGotFocus += delegate { bigFocus++; };
+        big.CheckBoxLostFocus += delegate { bigFocus++; };
+        small.CheckBoxGotFocus += delegate { smallFocus++; };
+        small.CheckBoxLostFocus += delegate { smallFocus++; };
+        Raise(big.CheckFalseCB, "OnGotFocus", EventArgs.Empty);
+        Raise(big.CheckFalseCB, "OnLostFocus", EventArgs.Empty);
+        Raise(small.CheckFalseCB, "OnGotFocus", EventArgs.Empty);
+        Raise(small.CheckFalseCB, "OnLostFocus", EventArgs.Empty);
+        Assert.Equal(2, bigFocus);
+        Assert.Equal(2, smallFocus);
     }
 
     [Fact]
@@ -107,14 +119,26 @@ public class CustomControlsTests
 
         radio.CheckRadio(true);
         Assert.True(radio.Checked);
-        int afterCheck = changes;
-        Assert.True(afterCheck > 0);
+        Assert.Equal(1, changes);
         radio.CheckRadio(false);
         Assert.False(radio.Checked);
-        Assert.True(changes > afterCheck);
-        int afterUncheck = changes;
+        Assert.Equal(2, changes);
         radio.CheckRadio(false);
-        Assert.Equal(afterUncheck, changes);
+        Assert.Equal(2, changes);
+    }
+
+    [Fact]
+    public void TheCalendarAddsItsArrowOnlyOnce()
+    {
+        CalendarOverride calendar = new CalendarOverride();
+        int before = calendar.Controls.Count;
+        using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(10, 10))
+        using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(bitmap))
+        {
+            Raise(calendar, "OnPaint", new PaintEventArgs(graphics, new System.Drawing.Rectangle(0, 0, 10, 10)));
+            Raise(calendar, "OnPaint", new PaintEventArgs(graphics, new System.Drawing.Rectangle(0, 0, 10, 10)));
+        }
+        Assert.Equal(before + 1, calendar.Controls.Count);
     }
 
     [Fact]
