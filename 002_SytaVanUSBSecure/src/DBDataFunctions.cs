@@ -162,8 +162,13 @@ namespace SytaVanUSBSecure
 
                                     databaseVersion = 5;
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
+                                    if (globalClass.DBDEBUGMODE)
+                                    {
+                                        MessageBox.Show("Error altering database " + line + "---" + ex.Message);
+                                    }
+                                    throw new Exception(ex.Message);
                                 }
                                 finally
                                 {
@@ -884,7 +889,7 @@ namespace SytaVanUSBSecure
             }
             password = hash.ToString();
 
-            int length = temppassword.Length;
+            int length = salt.Length;
             int length2 = hash.Length;
             if (length > 100 || length2 > 100)
             {
@@ -1712,6 +1717,10 @@ namespace SytaVanUSBSecure
             SqlCeConnection dbConnection = new SqlCeConnection(connectionString);
 
             string sQueryStatement = "SELECT Users.*,   CASE WHEN DATEADD(day,softwareSettings.passwordInterval,coalesce(passwordLastResetDate, GETDATE())) <GETDATE() THEN 1 ELSE 0 END AS exceededpasswordlife   FROM Users, softwareSettings WHERE username != 'nonuserfailedlogincount*'";
+            if (activeOnly)
+            {
+                sQueryStatement += " AND active = 1";
+            }
 
             SqlCeCommand query = new SqlCeCommand(sQueryStatement, dbConnection);
 
@@ -1790,6 +1799,10 @@ namespace SytaVanUSBSecure
             SqlCeConnection dbConnection = new SqlCeConnection(connectionString);
 
             string sQueryStatement = "SELECT userId, username, firstName, surname,userRights,userType,USER_GUID,active FROM Users WHERE username != 'nonuserfailedlogincount*'";
+            if (active)
+            {
+                sQueryStatement += " AND active = 1";
+            }
 
             SqlCeCommand query = new SqlCeCommand(sQueryStatement, dbConnection);
 
@@ -2053,6 +2066,10 @@ namespace SytaVanUSBSecure
             }
             catch
             { }
+            finally
+            {
+                dbConnection.Close();
+            }
 
             return actionExists;
         }
@@ -2436,10 +2453,12 @@ namespace SytaVanUSBSecure
                     }
                     catch (IOException)
                     {
+                        operationfailed = true;
                         MessageBox.Show("IOEXDB" + currentdbversion + "#4001#CC" + debugline);
                     }
                     catch (Exception)
                     {
+                        operationfailed = true;
                     }
                     finally
                     {
@@ -3079,7 +3098,7 @@ namespace SytaVanUSBSecure
 
 
                                 sqlCMD.Parameters.AddWithValue("@emailAddress", "");
-                                for (int i = 0; i < e1.SMPTPTo.Count; i++)
+                                for (int i = 0; e1 != null && i < e1.SMPTPTo.Count; i++)
                                 {
                                     sqlCMD.CommandText = "INSERT INTO AdminEmails (emailAddress) VALUES( @emailAddress)";
                                     sqlCMD.Parameters["@emailAddress"].Value = e1.SMPTPTo[i].ToString();
@@ -3386,13 +3405,13 @@ namespace SytaVanUSBSecure
                 query.Parameters.AddWithValue("@userRights", 0);
                 foreach (KeyValuePair<string, User> pair in importUsersAndSettings.FinalConfirmedImportUsers)
                 {
-                    query.Parameters["USER_GUID"].Value = pair.Value.UserGUID;
-                    query.Parameters["username"].Value = pair.Value.Username;
-                    query.Parameters["firstname"].Value = pair.Value.FirstName;
-                    query.Parameters["surname"].Value = pair.Value.Surname;
-                    query.Parameters["userType"].Value = pair.Value.UserType;
-                    query.Parameters["active"].Value = pair.Value.Active;
-                    query.Parameters["userRights"].Value = pair.Value.UserRights;
+                    query.Parameters["@USER_GUID"].Value = pair.Value.UserGUID;
+                    query.Parameters["@username"].Value = pair.Value.Username;
+                    query.Parameters["@firstname"].Value = pair.Value.FirstName;
+                    query.Parameters["@surname"].Value = pair.Value.Surname;
+                    query.Parameters["@userType"].Value = pair.Value.UserType;
+                    query.Parameters["@active"].Value = pair.Value.Active;
+                    query.Parameters["@userRights"].Value = pair.Value.UserRights;
 
                     firstPCGUID = pair.Value.PCGUID;
                     firstESGUID = pair.Value.ESGUID;
@@ -3605,7 +3624,7 @@ namespace SytaVanUSBSecure
                     }
                     success = true;
                 }
-                else
+                else if (dbTransaction != null)
                 {
                     dbTransaction.Rollback();
                 }

@@ -71,6 +71,10 @@ namespace SytaVanUSBSecure
             // While ignoreit is true, userCheckBoxIsChecked does nothing. Any callback raised
             // while rows are created with their stored state cannot write back into usersDict.
             ignoreit = true;   //do not run the checkfun for this occurance
+            foreach (Control row in usersListScrollyPanel.Controls.Cast<Control>().ToList())
+            {
+                row.Dispose();
+            }
             usersListScrollyPanel.Controls.Clear();
 
             int itemY = 5;

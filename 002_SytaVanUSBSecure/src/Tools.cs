@@ -57,13 +57,17 @@ namespace SytaVanUSBSecure
                         // With an asynchronous send, failures come later through SmtpClient
                         // events, so the catch below sees only errors raised while the send is
                         // starting.
+                        // The message and the client are disposed once the send has ended.
                         if (async)
                         {
+                            client.SendCompleted += delegate { omessage.Dispose(); client.Dispose(); };
                             client.SendAsync(omessage, new object());
                         }
                         else
                         {
-                            client.Send(omessage);
+                            using (omessage)
+                            using (client)
+                                client.Send(omessage);
                         }
                     }
                     else
@@ -106,10 +110,16 @@ namespace SytaVanUSBSecure
         }
 
         /// <summary>
-        /// Takes both the sender and the recipient list from the stored SMTP settings.
+        /// Takes both the sender and the recipient list from the stored SMTP settings. Without
+        /// them it sets errorref and returns false, as nothing can be sent.
         /// </summary>
         public bool SendEmail(string subject, string message, bool highPriority, bool async, ref string errorref)
         {
+            if (globalClass.SMTPSettings == null)
+            {
+                errorref = "Email settings have not been entered";
+                return false;
+            }
             return SendEmail(globalClass.SMTPSettings.SMTPFromEmail, globalClass.SMTPSettings.SMPTPTo, subject, message, highPriority, async, ref errorref);
         }
     }

@@ -864,11 +864,10 @@ namespace SQLCompact
                 sb.Append(hash[i].ToString());
             }
             password = sb.ToString();
-            int PasswordSaltLen = lvToBeHashed.Length;
+            int PasswordSaltLen = salt.Length;
             int EncryptedPasswordLen = sb.Length;
-            // Results are rejected when salt plus password is longer than 100 characters. A
-            // resalted salt can be up to 96 digits, which leaves very little room for the
-            // password.
+            // Results are rejected when the salt or the hash is longer than 100 characters. Each
+            // is at most 96 digits, so any password length is accepted.
             if (PasswordSaltLen > 100 || EncryptedPasswordLen > 100)
             {
                 return false;

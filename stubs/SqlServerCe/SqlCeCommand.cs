@@ -21,7 +21,7 @@ namespace System.Data.SqlServerCe
         public object Value { get; set; }
     }
 
-    /// <summary>Names match without regard to case, with or without the leading '@'.</summary>
+    /// <summary>Names match without regard to case; the leading '@' is part of the name.</summary>
     public sealed class SqlCeParameterCollection
     {
         private readonly List<SqlCeParameter> items = new List<SqlCeParameter>();
@@ -51,8 +51,7 @@ namespace System.Data.SqlServerCe
 
         internal SqlCeParameter Find(string name)
         {
-            string key = name.TrimStart('@');
-            return items.Find(p => string.Equals(p.ParameterName.TrimStart('@'), key, StringComparison.OrdinalIgnoreCase));
+            return items.Find(p => string.Equals(p.ParameterName, name, StringComparison.OrdinalIgnoreCase));
         }
     }
 

@@ -97,6 +97,11 @@ public class DataLayerTests
         Assert.Equal(0, db.CheckLogin("admin", "wrong1"));
         db.LogThisUserIn(globalClass.LoggedInUser);
         Assert.Equal(2, TestDatabase.Count("SoftwareAudit", "actionId = 4"));
+
+        // Without e-mail settings the third failure's mail can't go, and its audit says so.
+        for (int i = 0; i < 3; i++)
+            db.Login("admin", "wrong" + i);
+        Assert.Equal(1, TestDatabase.Count("SoftwareAudit", "actionId = 6 AND comments = 'Email sending failed'"));
     }
 
     [Fact]
@@ -143,8 +148,8 @@ public class DataLayerTests
 
         Assert.Equal(userId, db.CheckIfNeedNewPassword("bob"));
         Assert.True(db.UserForId(userId).NeedsNewPassword);
-        Assert.True(db.UpdateUserPassword(userId, "newpass9", Actions.UserPasswordCreated));
-        Assert.Equal(userId, db.Login("bob", "newpass9"));
+        Assert.True(db.UpdateUserPassword(userId, "a long pass phrase of more than forty characters 9", Actions.UserPasswordCreated));
+        Assert.Equal(userId, db.Login("bob", "a long pass phrase of more than forty characters 9"));
         Assert.Equal(0, db.CheckIfNeedNewPassword("bob"));
         Assert.Equal(1, TestDatabase.Count("SoftwareAudit", "actionId = 8 AND userId = @p0", userId));
 
@@ -316,6 +321,10 @@ public class DataLayerTests
         Assert.True(db.CreateSessionDatabase(second, sd, 3, "second.els", TestDatabase.DataFolder, "", "42", db.GetPreviousSessionAuditFromFile(first, true), false));
         Assert.Equal(0, TestDatabase.Session(second).Count("SessionAudit", "actionId = 14"));
         Assert.Equal(1, TestDatabase.Count("Sessions", "SD_GUID = @p0 AND sessionDatabaseFileName = 'second.els'", sd));
+
+        // Without the main database the new file can't be filled, and that is reported.
+        File.Delete(TestDatabase.MainDatabase);
+        Assert.False(db.CreateSessionDatabase(Path.Combine(TestDatabase.DataFolder, "third.els"), sd, 3, "third.els", TestDatabase.DataFolder, "", "42", null));
     }
 
     [Fact]

@@ -122,12 +122,12 @@ public class SQLcommandsTests
         string guid = admin.UserGUID.ToString();
         DBDataFunctions db = new DBDataFunctions();
         int viewer = db.AddUser("viewer", "Vic", "Viewer", "pw", 16, true);
-        db.UpdateUserPassword(viewer, "view123", Actions.UserPasswordCreated);
+        db.UpdateUserPassword(viewer, "a long pass phrase of more than forty characters 7", Actions.UserPasswordCreated);
         string viewerGuid = db.UserForId(viewer).UserGUID.ToString();
 
         Assert.Equal("Ada Admin", SQLcommands.getUserName(guid));
         Assert.Equal(admin.UserId, SQLcommands.userid(guid));
-        Assert.Equal(viewer, SQLcommands.userid(viewerGuid, "view123"));
+        Assert.Equal(viewer, SQLcommands.userid(viewerGuid, "a long pass phrase of more than forty characters 7"));
         Assert.Equal(0, SQLcommands.userid(viewerGuid, "wrong"));
         Assert.True(SQLcommands.canUserComment(viewerGuid));
         Assert.False(SQLcommands.canUserApprove(viewerGuid) || SQLcommands.canUserExport(viewerGuid));
