@@ -496,8 +496,7 @@ namespace SQLCompact
             try
             {
                 cmd.Parameters.AddWithValue("@userGUID", userGUID);
-                // A missing firstname gives an empty string, but a missing surname row throws from
-                // ExecuteScalar().ToString().
+                // A missing row gives an empty first name, and below an empty surname.
                 name = cmd.ExecuteScalar().ToString();
             }
             catch { name = ""; }
@@ -506,7 +505,7 @@ namespace SQLCompact
 
             cmd = new SqlCeCommand("SELECT surname from users where USER_GUID = @userGUID", ceconn);
             cmd.Parameters.AddWithValue("@userGUID", userGUID);
-            name = name + " " + cmd.ExecuteScalar().ToString();
+            name = name + " " + Convert.ToString(cmd.ExecuteScalar());
             cmd.Dispose();
             ceconn.Close();
             ceconn.Dispose();
@@ -551,7 +550,7 @@ namespace SQLCompact
             int userId = -1;
             SqlCeCommand cmd = new SqlCeCommand("SELECT salt from Users where USER_GUID = @userGUID", ceconn);
             cmd.Parameters.AddWithValue("@userGUID", userGUID);
-            string salt = cmd.ExecuteScalar().ToString();
+            string salt = Convert.ToString(cmd.ExecuteScalar());
             string lvPassword = password;
             // The stored salt is reused because resalt is false. Only the hashed password and salt
             // are compared in SQL, and the plain password is never sent.
