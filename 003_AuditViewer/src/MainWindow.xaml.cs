@@ -484,7 +484,7 @@ namespace AuditViewer
                         e.Column.IsReadOnly = true;
                         // The date column uses the user's regional short date and time settings,
                         // with the given defaults when the values are missing.
-                        String dateFormat = (string)Registry.GetValue("HKEY_CURRENT_USER\\Control Panel\\International", "sShortDate", "yyyy-dd-MM");
+                        String dateFormat = (string)Registry.GetValue("HKEY_CURRENT_USER\\Control Panel\\International", "sShortDate", "yyyy-MM-dd");
                         String timeFormat = (string)Registry.GetValue("HKEY_CURRENT_USER\\Control Panel\\International", "sTimeFormat", "HH:mm:ss");
                         (e.Column as DataGridTextColumn).Binding.StringFormat = dateFormat + " " + timeFormat;
                     }
@@ -533,7 +533,7 @@ namespace AuditViewer
                     e.Column.Header = gd_head;
                 }
             }
-            else { if (e.Column.Header.ToString() == "Date_Time") { e.Column.Header = "Date/Time"; e.Column.CanUserSort = true; e.Column.IsReadOnly = true; String dateFormat = (string)Registry.GetValue("HKEY_CURRENT_USER\\Control Panel\\International", "sShortDate", "yyyy-dd-MM"); String timeFormat = (string)Registry.GetValue("HKEY_CURRENT_USER\\Control Panel\\International", "sTimeFormat", "HH:mm:ss"); (e.Column as DataGridTextColumn).Binding.StringFormat = dateFormat + " " + timeFormat; } }
+            else { if (e.Column.Header.ToString() == "Date_Time") { e.Column.Header = "Date/Time"; e.Column.CanUserSort = true; e.Column.IsReadOnly = true; String dateFormat = (string)Registry.GetValue("HKEY_CURRENT_USER\\Control Panel\\International", "sShortDate", "yyyy-MM-dd"); String timeFormat = (string)Registry.GetValue("HKEY_CURRENT_USER\\Control Panel\\International", "sTimeFormat", "HH:mm:ss"); (e.Column as DataGridTextColumn).Binding.StringFormat = dateFormat + " " + timeFormat; } }
         }
 
         /// <summary>
@@ -583,11 +583,11 @@ namespace AuditViewer
             {
                 foreach (string s in userNames)
                 {
-                    // Empty values get no checkbox and do not advance the counter, so an empty
-                    // entry ahead of a value would shift the indices the handlers count.
+                    // Empty values get no checkbox but still advance the counter, as the handlers'
+                    // counter does, so each checkbox's index is its value's place in the list.
+                    iCount++;
                     if (s != "")
                     {
-                        iCount++;
                         WrapPanel wps = new WrapPanel();
                         CheckBox cb = new CheckBox();
                         cb.Name = "filter_" + iCount.ToString();
@@ -611,9 +611,9 @@ namespace AuditViewer
             {
                 foreach (string s in actions)
                 {
+                    iCount++;
                     if (s != "")
                     {
-                        iCount++;
                         WrapPanel wps = new WrapPanel();
                         CheckBox cb = new CheckBox();
                         cb.Name = "filter_" + iCount.ToString();
@@ -635,9 +635,9 @@ namespace AuditViewer
             {
                 foreach (string s in dates)
                 {
+                    iCount++;
                     if (s != "")
                     {
-                        iCount++;
                         WrapPanel wps = new WrapPanel();
                         CheckBox cb = new CheckBox();
                         cb.Name = "filter_" + iCount.ToString();
@@ -662,9 +662,9 @@ namespace AuditViewer
             {
                 foreach (string s in serialNos)
                 {
+                    iCount++;
                     if (s != "")
                     {
-                        iCount++;
                         WrapPanel wps = new WrapPanel();
                         CheckBox cb = new CheckBox();
                         cb.Name = "filter_" + iCount.ToString();
@@ -1176,8 +1176,8 @@ namespace AuditViewer
                     // only runs after the PDF has been written and closed.
                     addToAudit(m_dataPath, Application.Current.Properties[2].ToString(), serialNo, 17, "DataIsExported", "PDF (" + m_dataTitle + " audit) exported." + Environment.NewLine + saveFileDialog.FileName, true);
                     Process.Start(saveFileDialog.FileName);
-                    // Reloading after the export picks up the audit row just added when the viewed
-                    // file is the main database.
+                    // Emptying the cached rows makes the reload read the audit row just added.
+                    auditData.Clear();
                     populateData();
                 }
                 else
