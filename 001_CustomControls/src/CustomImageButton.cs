@@ -28,7 +28,7 @@ namespace CustomControls
         /// When true, the image left after a click is downImage or whatever a subscriber set,
         /// instead of focusedImage.
         /// </summary>
-        private bool illOverrideAfterButtonPressImage = false;
+        private bool willOverrideAfterButtonPressImage = false;
         /// <summary>
         /// Delegate for the OnUserControlButtonClicked event.
         /// </summary>
@@ -136,11 +136,11 @@ namespace CustomControls
         {
             get
             {
-                return this.illOverrideAfterButtonPressImage;
+                return this.willOverrideAfterButtonPressImage;
             }
             set
             {
-                this.illOverrideAfterButtonPressImage = value;
+                this.willOverrideAfterButtonPressImage = value;
             }
         }
 
@@ -175,7 +175,7 @@ namespace CustomControls
                     OnUserControlButtonClicked(this, e);
                 // This runs after subscribers, so unless the flag is set, any image they set with
                 // SetButtonImage is replaced by focusedImage.
-                if (false == this.illOverrideAfterButtonPressImage)
+                if (false == this.willOverrideAfterButtonPressImage)
                 {
                     this.pictureBoxbutton1.Image = this.focusedImage;
                 }

@@ -372,12 +372,12 @@ namespace SytaVanUSBSecure
         {
             bool firstrun = false;
             SqlCeConnection dbConnection = new SqlCeConnection(connectionString);
-            SqlCeCommand vVraag = new SqlCeCommand("SELECT count(username) FROM Users where username != 'nonuserfailedlogincount*'", dbConnection);
+            SqlCeCommand query = new SqlCeCommand("SELECT count(username) FROM Users where username != 'nonuserfailedlogincount*'", dbConnection);
 
             try
             {
                 dbConnection.Open();
-                if (Convert.ToInt32(vVraag.ExecuteScalar()) == 0)
+                if (Convert.ToInt32(query.ExecuteScalar()) == 0)
                 {
                     firstrun = true;
                 }
@@ -3073,44 +3073,44 @@ namespace SytaVanUSBSecure
                             if (emailSettingsSelected)
                             {
                                 //email settings
-                                SMTPAdminSettings e1 = GetSmtpSettings();
-                                if (e1 != null)
+                                SMTPAdminSettings smtpSettings = GetSmtpSettings();
+                                if (smtpSettings != null)
                                 {
                                     updateSQL += ", emailSettingsSelected, emailSettingsId , outgoingSMTPServer, outGoingSMTPPortNumber, username, fromAddress, enableSecureConnection ";
                                     updateValues += ", @emailSettingsSelected, @emailSettingsId, @outgoingSMTPServer, @outGoingSMTPPortNumber, @username, @fromAddress, @enableSecureConnection ";
                                     sqlCMD.Parameters.AddWithValue("@emailSettingsSelected", true);
-                                    sqlCMD.Parameters.AddWithValue("@emailSettingsId", e1.EmailSettingsId);
-                                    sqlCMD.Parameters.AddWithValue("@outgoingSMTPServer", e1.SMTPMailServerName);
-                                    sqlCMD.Parameters.AddWithValue("@outGoingSMTPPortNumber", e1.SMTPOutgoingServerPort);
-                                    sqlCMD.Parameters.AddWithValue("@username", e1.SMTPUsername);
-                                    sqlCMD.Parameters.AddWithValue("@fromAddress", e1.SMTPFromEmail);
-                                    sqlCMD.Parameters.AddWithValue("@enableSecureConnection", e1.EnabledSSLConnection);
+                                    sqlCMD.Parameters.AddWithValue("@emailSettingsId", smtpSettings.EmailSettingsId);
+                                    sqlCMD.Parameters.AddWithValue("@outgoingSMTPServer", smtpSettings.SMTPMailServerName);
+                                    sqlCMD.Parameters.AddWithValue("@outGoingSMTPPortNumber", smtpSettings.SMTPOutgoingServerPort);
+                                    sqlCMD.Parameters.AddWithValue("@username", smtpSettings.SMTPUsername);
+                                    sqlCMD.Parameters.AddWithValue("@fromAddress", smtpSettings.SMTPFromEmail);
+                                    sqlCMD.Parameters.AddWithValue("@enableSecureConnection", smtpSettings.EnabledSSLConnection);
                                     if (softwareExportText != "")
                                     {
                                         softwareExportText += "\n";
                                     }
-                                    softwareExportText = softwareExportText + "Outgoing mail server name:" + e1.SMTPMailServerName;
-                                    softwareExportText = softwareExportText + "\nOutgoing mail server port:" + e1.SMTPOutgoingServerPort;
-                                    softwareExportText = softwareExportText + "\nSMTP Username:" + e1.SMTPUsername;
-                                    softwareExportText = softwareExportText + "\nFrom address:" + e1.SMTPFromEmail;
-                                    softwareExportText = softwareExportText + "\nEnable secure connection:" + e1.EnabledSSLConnection;
+                                    softwareExportText = softwareExportText + "Outgoing mail server name:" + smtpSettings.SMTPMailServerName;
+                                    softwareExportText = softwareExportText + "\nOutgoing mail server port:" + smtpSettings.SMTPOutgoingServerPort;
+                                    softwareExportText = softwareExportText + "\nSMTP Username:" + smtpSettings.SMTPUsername;
+                                    softwareExportText = softwareExportText + "\nFrom address:" + smtpSettings.SMTPFromEmail;
+                                    softwareExportText = softwareExportText + "\nEnable secure connection:" + smtpSettings.EnabledSSLConnection;
                                 }
 
 
                                 sqlCMD.Parameters.AddWithValue("@emailAddress", "");
-                                for (int i = 0; e1 != null && i < e1.SMPTPTo.Count; i++)
+                                for (int i = 0; smtpSettings != null && i < smtpSettings.SMPTPTo.Count; i++)
                                 {
                                     sqlCMD.CommandText = "INSERT INTO AdminEmails (emailAddress) VALUES( @emailAddress)";
-                                    sqlCMD.Parameters["@emailAddress"].Value = e1.SMPTPTo[i].ToString();
+                                    sqlCMD.Parameters["@emailAddress"].Value = smtpSettings.SMPTPTo[i].ToString();
                                     if (sqlCMD.ExecuteNonQuery() == 1)
                                     {
                                         if (i == 0)
                                         {
-                                            softwareExportText = softwareExportText + "\nSend To: " + e1.SMPTPTo[i];
+                                            softwareExportText = softwareExportText + "\nSend To: " + smtpSettings.SMPTPTo[i];
                                         }
                                         else
                                         {
-                                            softwareExportText = softwareExportText + "\n" + e1.SMPTPTo[i];
+                                            softwareExportText = softwareExportText + "\n" + smtpSettings.SMPTPTo[i];
                                         }
 
                                     }

@@ -40,7 +40,7 @@ namespace SQLCompact
             bool headerVer = false;
             int loggerType = 0;
             SqlCeDataReader dr;
-            bool isF = false;
+            bool isFahrenheit = false;
 
             String outputData = "";
             string outputText = "";
@@ -93,7 +93,7 @@ namespace SQLCompact
                 // Only channel 1's type text decides the °F handling used below.
                 if (dr.GetString(1).ToLower().Contains("(°f)"))
                 {
-                    isF = true;
+                    isFahrenheit = true;
                 }
 
                 outputText = dr.GetString(0) + ",Time," + dr.GetString(1);
@@ -214,7 +214,7 @@ namespace SQLCompact
                         case "dewPoint":
                             if (loggerType == 29)
                             {
-                                if (isF && columns[i] != "ch2Reading" && columns[i] != "dewPoint")
+                                if (isFahrenheit && columns[i] != "ch2Reading" && columns[i] != "dewPoint")
                                 {
                                     // For Fahrenheit sessions of logger type 29, ch1 and alarm
                                     // values are floored to a whole degree before formatting.
