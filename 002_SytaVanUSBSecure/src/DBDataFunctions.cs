@@ -2095,7 +2095,7 @@ namespace SytaVanUSBSecure
 
             SqlCeConnection dbConnection = new SqlCeConnection(connectionString);
             SqlCeCommand query = new SqlCeCommand("SELECT Count(*) FROM SoftwareAudit WHERE actionId = @actionId AND SD_GUID = @sdguid", dbConnection);
-            query.Parameters.AddWithValue("@actionId", 12);
+            query.Parameters.AddWithValue("@actionId", (int)Actions.LoggerIsInitialised);
             query.Parameters.AddWithValue("@sdguid", loggerSessionGuid);
 
             try
@@ -2285,13 +2285,13 @@ namespace SytaVanUSBSecure
 
                         // get action text from main database
                         sqlCMD = new SqlCeCommand("SELECT actionName FROM Actions WHERE actionId = @actionId", thisConnectionMain);
-                        sqlCMD.Parameters.AddWithValue("@actionId", 12);
+                        sqlCMD.Parameters.AddWithValue("@actionId", (int)Actions.LoggerIsInitialised);
                         string actionName = sqlCMD.ExecuteScalar().ToString();
 
                      sqlCMD = new SqlCeCommand("INSERT INTO SessionAudit (userId, USER_GUID, actionId, action, eventDateTime,companyName, userFullName,comments, PC_GUID, ES_GUID, SD_GUID, serial, sessionNo)VALUES( @userId, @user_guid, @actionId, @actionName, @eventDate,@companyName, @fullName ,@comments, @pc_guid, @es_guid,@sd_guid, @serialNumber, @sessionNo)  ", thisConn);
                         sqlCMD.Parameters.AddWithValue("@userId", userIdInitialise);
                         sqlCMD.Parameters.AddWithValue("@user_guid", loggerFunctions.GetStartUSERGUID());
-                        sqlCMD.Parameters.AddWithValue("@actionId", 12);
+                        sqlCMD.Parameters.AddWithValue("@actionId", (int)Actions.LoggerIsInitialised);
                         sqlCMD.Parameters.AddWithValue("@actionName", actionName);
                         sqlCMD.Parameters.AddWithValue("@eventDate", loggerFunctions.getInitialisedDateSecure());
                         sqlCMD.Parameters.AddWithValue("@companyName", loggerFunctions.GetStartCompanyName());
@@ -2309,7 +2309,7 @@ namespace SytaVanUSBSecure
                             sqlCMD = new SqlCeCommand("INSERT INTO SoftwareAudit (userId, USER_GUID, actionId, action, eventDateTime,companyName, userFullName,comments, PC_GUID, ES_GUID, SD_GUID, serial, sessionNo, loggerType)VALUES( @userId, @user_guid, @actionId, @actionName, @eventDate,@companyName, @fullName ,@comments, @pc_guid, @es_guid,@sd_guid, @serialNumber, @sessionNo, @loggerType)", thisConnectionMain);
                             sqlCMD.Parameters.AddWithValue("@userId", userIdInitialise);
                             sqlCMD.Parameters.AddWithValue("@user_guid", loggerFunctions.GetStartUSERGUID());
-                            sqlCMD.Parameters.AddWithValue("@actionId", 12);
+                            sqlCMD.Parameters.AddWithValue("@actionId", (int)Actions.LoggerIsInitialised);
                             sqlCMD.Parameters.AddWithValue("@actionName", actionName);
                             sqlCMD.Parameters.AddWithValue("@eventDate", loggerFunctions.getInitialisedDateSecure());
                             sqlCMD.Parameters.AddWithValue("@companyName", loggerFunctions.GetStartCompanyName());
@@ -2388,7 +2388,7 @@ namespace SytaVanUSBSecure
 
 
                         sqlCMD = new SqlCeCommand("SELECT actionName FROM Actions WHERE actionId = @actionId", thisConnectionMain);
-                        sqlCMD.Parameters.AddWithValue("@actionId", 13);
+                        sqlCMD.Parameters.AddWithValue("@actionId", (int)Actions.LoggerIsStopped);
                         actionName = sqlCMD.ExecuteScalar().ToString();
 
                         try // when software and session file entries match this would fail
@@ -2396,7 +2396,7 @@ namespace SytaVanUSBSecure
                             sqlCMD = new SqlCeCommand("INSERT INTO SessionAudit (userId, USER_GUID, actionId, action, eventDateTime,companyName,  userFullName,comments, PC_GUID, ES_GUID, SD_GUID, serial, sessionNo)VALUES( @userId, @user_guid, @actionId, @actionName, @eventDate,@companyName, @fullName ,@comments, @pc_guid, @es_guid,@sd_guid, @serialNumber, @sessionNo)  ", thisConn);
                             sqlCMD.Parameters.AddWithValue("@userId", userIdStop);
                             sqlCMD.Parameters.AddWithValue("@user_guid", loggerFunctions.GetStopUSERGUID());
-                            sqlCMD.Parameters.AddWithValue("@actionId", 13);
+                            sqlCMD.Parameters.AddWithValue("@actionId", (int)Actions.LoggerIsStopped);
                             sqlCMD.Parameters.AddWithValue("@actionName", actionName);
                             sqlCMD.Parameters.AddWithValue("@eventDate", loggerFunctions.getStopDateSecure());
                             sqlCMD.Parameters.AddWithValue("@companyName", loggerFunctions.GetStopCompanyName());
@@ -2418,7 +2418,7 @@ namespace SytaVanUSBSecure
                                 sqlCMD.Parameters.AddWithValue("@sessionNo", sessionNo);
                                 sqlCMD.Parameters.AddWithValue("@sd_guid", SD_GUID);
                                 sqlCMD.Parameters.AddWithValue("@actionName", actionName);
-                                sqlCMD.Parameters.AddWithValue("@actionId", 13);
+                                sqlCMD.Parameters.AddWithValue("@actionId", (int)Actions.LoggerIsStopped);
                                 sqlCMD.Parameters.AddWithValue("@userId", userIdStop);
                                 sqlCMD.Parameters.AddWithValue("@comments", comments);
                                 sqlCMD.Parameters.AddWithValue("@user_guid", userguidstop);
@@ -2436,7 +2436,7 @@ namespace SytaVanUSBSecure
                             sqlCMD = new SqlCeCommand("INSERT INTO SoftwareAudit (userId, USER_GUID, actionId, action, eventDateTime,companyName, userFullName,comments, PC_GUID, ES_GUID, SD_GUID, serial, sessionNo, loggerType)VALUES( @userId, @user_guid, @actionId, @actionName, @eventDate,@companyName, @fullName ,@comments, @pc_guid, @es_guid,@sd_guid, @serialNumber, @sessionNo, @loggerType)", thisConnectionMain);
                             sqlCMD.Parameters.AddWithValue("@userId", userIdStop);
                             sqlCMD.Parameters.AddWithValue("@user_guid", loggerFunctions.GetStopUSERGUID());
-                            sqlCMD.Parameters.AddWithValue("@actionId", 13);
+                            sqlCMD.Parameters.AddWithValue("@actionId", (int)Actions.LoggerIsStopped);
                             sqlCMD.Parameters.AddWithValue("@actionName", actionName);
                             sqlCMD.Parameters.AddWithValue("@eventDate", loggerFunctions.getStopDateSecure());
                             sqlCMD.Parameters.AddWithValue("@companyName", loggerFunctions.GetStopCompanyName());
