@@ -1848,7 +1848,7 @@ namespace SytaVanUSBSecure
                 while (reader.Read())
                 {
                     short userType = reader.GetInt16(5);
-                    User user = new User(reader.GetInt32(0), reader.GetString(1), reader.GetString(2), reader.GetString(3), "", reader.GetInt32(4), (int)reader.GetInt16(5), reader.GetGuid(6),
+                    User user = new User(reader.GetInt32(0), reader.GetString(1), reader.GetString(2), reader.GetString(3), "", reader.GetInt32(4), reader.GetInt16(5), reader.GetGuid(6),
                         reader.GetBoolean(7), false, false, false,false);
                     users.Add(reader.GetGuid(6).ToString(), user);
                 }
@@ -2076,7 +2076,7 @@ namespace SytaVanUSBSecure
 
         public bool IsBitOn(int valin, short bit)
         {
-            if (Convert.ToInt16((valin >> bit - 1) & 1) == 1)
+            if (((valin >> bit - 1) & 1) == 1)
                 return true;
             else
                 return false;
@@ -3101,7 +3101,7 @@ namespace SytaVanUSBSecure
                                 for (int i = 0; smtpSettings != null && i < smtpSettings.SMPTPTo.Count; i++)
                                 {
                                     sqlCMD.CommandText = "INSERT INTO AdminEmails (emailAddress) VALUES( @emailAddress)";
-                                    sqlCMD.Parameters["@emailAddress"].Value = smtpSettings.SMPTPTo[i].ToString();
+                                    sqlCMD.Parameters["@emailAddress"].Value = smtpSettings.SMPTPTo[i];
                                     if (sqlCMD.ExecuteNonQuery() == 1)
                                     {
                                         if (i == 0)

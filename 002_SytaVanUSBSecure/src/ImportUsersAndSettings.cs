@@ -260,7 +260,7 @@ namespace SytaVanUSBSecure
                 // Every top-level control whose Name ends in "1" is made visible here, including
                 // those hidden in the designer. Renaming a control changes whether it appears, and
                 // a control with an empty Name would make Substring throw.
-                if (con.Name.Substring(con.Name.Length - 1) == 1.ToString())
+                if (con.Name.Substring(con.Name.Length - 1) == "1")
                 {
                     con.Visible = true;
                 }

@@ -274,7 +274,7 @@ namespace SytaVanUSBSecure
         /// </summary>
         public bool IsBitOn(int valin, short bit)
         {
-            if (Convert.ToInt32(((valin >> (bit - 1)) & 1)) == 1)
+            if (((valin >> (bit - 1)) & 1) == 1)
                 return true;
             else
                 return false;

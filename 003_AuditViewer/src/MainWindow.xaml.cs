@@ -1220,7 +1220,7 @@ namespace AuditViewer
                 // Probing for a loggertype column decides which insert is used, so databases
                 // without that column still take the row.
                 cmd = new SqlCeCommand("SELECT loggertype from softwareaudit", dbCon);
-                try { object o = cmd.ExecuteScalar(); }
+                try { cmd.ExecuteScalar(); }
                 catch { setType = false; }
                 cmd.Dispose();
             }
@@ -1450,7 +1450,7 @@ namespace AuditViewer
         /// </summary>
         private string getExportLocation()
         {
-            string returner = Environment.GetFolderPath(Environment.SpecialFolder.Personal).ToString();
+            string returner = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             SqlCeConnection dbCon = new SqlCeConnection("Data Source=" + System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location) + @"\Data\MainDatabase.els;Password=MAIN_DB_PASSWORD;");
             try { dbCon.Open(); }
             catch { dbCon.Dispose(); return returner; }
@@ -1460,11 +1460,11 @@ namespace AuditViewer
 
             if (returner != "")
             {
-                if (!Directory.Exists(returner)) { MessageBox.Show("Default directory cannot be found (see Software Settings to change)", "Default Directory Cannot Be Found", MessageBoxButton.OK, MessageBoxImage.Asterisk); returner = Environment.GetFolderPath(Environment.SpecialFolder.Personal).ToString(); }
+                if (!Directory.Exists(returner)) { MessageBox.Show("Default directory cannot be found (see Software Settings to change)", "Default Directory Cannot Be Found", MessageBoxButton.OK, MessageBoxImage.Asterisk); returner = Environment.GetFolderPath(Environment.SpecialFolder.Personal); }
             }
             else
             {
-                returner = Environment.GetFolderPath(Environment.SpecialFolder.Personal).ToString();
+                returner = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             }
 
             dbCon.Close();

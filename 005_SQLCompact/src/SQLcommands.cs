@@ -916,7 +916,7 @@ namespace SQLCompact
 
         public static string getExportLocation()
         {
-            string filePath = Environment.GetFolderPath(Environment.SpecialFolder.Personal).ToString();
+            string filePath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             SqlCeConnection ceconn = new SqlCeConnection(@"Data Source=" + Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + "\\Data\\MainDatabase.els;Password=MAIN_DB_PASSWORD;");
             try
             {
@@ -947,7 +947,7 @@ namespace SQLCompact
                     filePath = "MISSING";
                 }
             }
-            else { filePath = Environment.GetFolderPath(Environment.SpecialFolder.Personal).ToString(); }
+            else { filePath = Environment.GetFolderPath(Environment.SpecialFolder.Personal); }
             ceconn.Close(); ceconn.Dispose();
             return filePath;
         }
@@ -955,7 +955,7 @@ namespace SQLCompact
 
         public static string getDownloadLocation()
         {
-            string filePath = Environment.GetFolderPath(Environment.SpecialFolder.Personal).ToString();
+            string filePath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             SqlCeConnection ceconn = new SqlCeConnection(@"Data Source=" + Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + "\\Data\\MainDatabase.els;Password=MAIN_DB_PASSWORD;");
             try
             {
@@ -1073,7 +1073,7 @@ namespace SQLCompact
         {
             // The shift is by bit - 1, so bit 1 is the lowest bit. For example, IsBitOn(40, 6) is
             // true because 40 = 32 + 8.
-            if (Convert.ToInt32((valin >> bit - 1) & 1) == 1) return true; else return false;
+            if (((valin >> bit - 1) & 1) == 1) return true; else return false;
         }
 
         public static string GetESGUID()
