@@ -60,7 +60,7 @@ namespace CustomControls
         }
 
         /// <summary>
-        /// Changing Checked on this checkbox directly still runs lowalarm1_h_CheckedChanged, so the
+        /// Changing Checked on this checkbox directly still runs falseCheckBox_CheckedChanged, so the
         /// picture and OnUserControlCheckChanged stay in step.
         /// </summary>
         public System.Windows.Forms.CheckBox CheckFalseCB
@@ -75,18 +75,18 @@ namespace CustomControls
         /// Runs only when the hidden checkbox's Checked value actually changes. It redraws the
         /// picture first, then informs subscribers.
         /// </summary>
-        private void lowalarm1_h_CheckedChanged(object sender, System.EventArgs e)
+        private void falseCheckBox_CheckedChanged(object sender, System.EventArgs e)
         {
             // With ignoreit set the picture is left as it is, but subscribers are still told.
             if (!ignoreit)
             {
                 if (checkFalseCb1.Checked)
                 {
-                    lowAlarmCheckOn();
+                    checkBoxCheckOn();
                 }
                 else
                 {
-                    lowAlarmCheckOff();
+                    checkBoxCheckOff();
                 }
             }
 
@@ -101,7 +101,7 @@ namespace CustomControls
         /// The focus variant is chosen from the hidden checkbox's focus only, not from this
         /// control's focus.
         /// </summary>
-        private void lowAlarmCheckOn()
+        private void checkBoxCheckOn()
         {
             if (checkFalseCb1.Focused)
                 checkPb1.Image = Resource.checkonFocus;
@@ -109,7 +109,7 @@ namespace CustomControls
                 checkPb1.Image = Resource.checkon;
         }
 
-        private void lowAlarmCheckOff()
+        private void checkBoxCheckOff()
         {
             if (checkFalseCb1.Focused)
                 checkPb1.Image = Resource.checkoffFocus;
@@ -369,7 +369,7 @@ namespace CustomControls
             this.checkFalseCb1.Size = new System.Drawing.Size(15, 14);
             this.checkFalseCb1.TabIndex = 38;
             this.checkFalseCb1.UseVisualStyleBackColor = true;
-            this.checkFalseCb1.CheckedChanged += new System.EventHandler(this.lowalarm1_h_CheckedChanged);
+            this.checkFalseCb1.CheckedChanged += new System.EventHandler(this.falseCheckBox_CheckedChanged);
             this.checkFalseCb1.GotFocus += new System.EventHandler(this.checkfalse_GotFocus);
             this.checkFalseCb1.LostFocus += new System.EventHandler(this.checkfalse_LostFocus);
             // 
