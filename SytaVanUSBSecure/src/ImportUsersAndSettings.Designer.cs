@@ -321,8 +321,8 @@ namespace SytaVanUSBSecure
             this.ShowInTaskbar = false;
             this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
             this.Text = "ImportUsersAndSettings";
-            this.Load += new System.EventHandler(this.DuplicateUsernames_Load);
-            this.Shown += new System.EventHandler(this.SoftwareSettings_Shown);
+            this.Load += new System.EventHandler(this.ImportUsersAndSettings_Load);
+            this.Shown += new System.EventHandler(this.ImportUsersAndSettings_Shown);
             this.panel1.ResumeLayout(false);
             this.loginnameHeaderPanel1.ResumeLayout(false);
             this.loginnameHeaderPanel1.PerformLayout();

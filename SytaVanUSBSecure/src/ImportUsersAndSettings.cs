@@ -253,7 +253,7 @@ namespace SytaVanUSBSecure
             popUsersPanel("Surname");
         }
 
-        private void DuplicateUsernames_Load(object sender, EventArgs e)
+        private void ImportUsersAndSettings_Load(object sender, EventArgs e)
         {
             foreach (Control con in Controls)
             {
@@ -288,7 +288,7 @@ namespace SytaVanUSBSecure
         }
         #endregion
 
-        private void SoftwareSettings_Shown(object sender, EventArgs e)
+        private void ImportUsersAndSettings_Shown(object sender, EventArgs e)
         {
 
         }
@@ -303,7 +303,6 @@ namespace SytaVanUSBSecure
             Debug.WriteLine("save start");
             saveCIButton1.SetButtonImage(saveCIButton1.FocusedImage);
             Thread.Sleep(200);    //So we can see there has been an update to the image.
-            ResourceManager messages = new ResourceManager("SytaVanUSBSecure.Languages.MessagesStrings", typeof(SoftwareSettings).Assembly);
 
             DBDataFunctions DB = new DBDataFunctions();
             // Only a true result closes the forms. On false the dialog stays open, so the import
